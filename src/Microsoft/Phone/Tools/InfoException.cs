@@ -1,0 +1,24 @@
+using System;
+
+namespace Microsoft.Phone.Tools
+{
+    public class InfoException : Exception
+    {
+        /// <summary>
+        /// Maps an error name to its InfoData value; any name that does not parse, including null
+        /// or empty, yields OtherError.
+        /// </summary>
+        public static InfoData ToEnum(string val)
+        {
+            InfoData t;
+            if (Enum.TryParse(val, out t))
+            {
+                return t;
+            }
+            else
+            {
+                return InfoData.OtherError;
+            }
+        }
+    }
+}

@@ -1,0 +1,737 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Microsoft.SmartDevice.Connectivity.Interface;
+using WPHelper;
+
+namespace RemoteFileService
+{
+    /// <summary>
+    /// This class wraps a connected device's isolated store for one application. Remote paths are
+    /// kept relative to the application's product-id prefix, and a null folder stands for the store
+    /// root.
+    /// </summary>
+    class RemoteStorageHelper
+    { 
+        /// <summary>
+        /// NoInlining keeps this method as its own frame in stack traces. Every method in this
+        /// class carries the same attribute.
+        /// </summary>
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static List< JsonFile > GetJsonFileList(object application,object directory)
+        {
+            List< JsonFile > jsonFiles = new List< JsonFile>();
+            IRemoteIsolatedStorageFile isolatedStorage = ((IRemoteApplication)application).GetIsolatedStore();
+            // A null isolated store also yields an empty list.
+            if(isolatedStorage != null)
+            {
+                List<IRemoteFileInfo> remoteFileByDir;
+                try
+                {
+                    // A missing directory is turned into an empty result below instead of an
+                    // exception.
+                    remoteFileByDir = isolatedStorage.GetDirectoryListing( (string)directory);
+                    isolatedStorage.GetDirectoryListing((string)directory);
+
+                }
+                catch (FileNotFoundException)
+                {
+                    // A missing path yields an empty list, so callers cannot tell an empty folder
+                    // from a missing one.
+                    remoteFileByDir = new List<IRemoteFileInfo>();
+                }
+                catch (DirectoryNotFoundException)
+                {
+                    remoteFileByDir = new List<IRemoteFileInfo>();
+                }
+                foreach (IRemoteFileInfo item in remoteFileByDir)
+                { 
+                    var file = new JsonFile()
+                    {
+                        FileAttribute = item.FileAttribute,
+                        IsDirectory = item.IsDirectory(),
+                        Length = item.Length,
+                        FullName=item.Name,
+                        Name=new FileInfo(item.Name).Name
+                    };
+
+                    jsonFiles.Add(file);                       
+                }
+
+            }
+            return jsonFiles;
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static List< IRemoteFileInfo> ListDirectoryFiltered(object application,object directory,bool ? isDirectoryPattern)
+        {
+            List< IRemoteFileInfo> entries = new List< IRemoteFileInfo>();
+            IRemoteIsolatedStorageFile isolatedStorage = ((IRemoteApplication)application).GetIsolatedStore();
+            if(isolatedStorage != null)
+            {
+                List<IRemoteFileInfo> remoteFileByDir;
+                try
+                {
+                    remoteFileByDir = isolatedStorage.GetDirectoryListing( (string)directory);
+                }
+                catch (FileNotFoundException)
+                {
+                    remoteFileByDir = new List<IRemoteFileInfo>();
+                }
+                catch (DirectoryNotFoundException)
+                {
+                    remoteFileByDir = new List<IRemoteFileInfo>();
+                }
+                foreach (IRemoteFileInfo item in remoteFileByDir)
+                {
+
+                    // A null pattern keeps every entry. True keeps only directories, and false
+                    // keeps only files.
+                    if (isDirectoryPattern != null && item.IsDirectory() != isDirectoryPattern)
+                        continue;
+                    entries.Add(item);
+                }
+
+            }
+            return entries;
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static string GetFileName(object remoteFile)
+        {
+            if(remoteFile != null)
+            {
+                // FileInfo.Name gives the last path segment of the remote name. A null entry gives
+                // an empty string.
+                var file = new FileInfo((string)GetRemoteFileName(remoteFile));
+                return (string)GetFileSystemInfoName(file);
+            }
+            return string.Empty;
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static string FormatProductId(object application)
+        {
+            return (string)FormatString(Localization.Checks.XDi8Mce23q(1764), GetProductId(application));
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static string StripSuffix(object application,object remoteFile)
+        {
+            var relativePath= ((string)GetRelativePath(application,remoteFile));
+            string fileName=((string)GetFileNameOf(remoteFile));
+            // This cuts the file name off the end of the relative path and leaves its directory
+            // part with the trailing separator. For example, "a\b\c.txt" is 9 characters and
+            // "c.txt" is 5, so the result is "a\b\", which is 4 characters. The entry must lie
+            // under the product-id prefix, because the relative path is measured here.
+            return (string)SubstringRange(relativePath,0,GetStringLength(relativePath) - GetStringLength(fileName));
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static IRemoteFileInfo FindRemoteFile(object application,object remoteFile)
+        {
+            string directoryName;
+            string directoryPathName;
+            string rootDirectoryNamePath;
+            if(application == null || remoteFile == null)
+            {
+                return null;
+            }
+            directoryName =  ((string)GetPathSuffix(application,remoteFile));
+            // The last segment of the directory part is the name searched for, and the listing is
+            // taken at the root of that path.
+            directoryPathName =  ((string)GetFileSystemInfoName(new DirectoryInfo( directoryName)));
+            rootDirectoryNamePath=((string)GetPathRoot(directoryName));
+            IRemoteIsolatedStorageFile isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            if(isolatedStorage == null)
+            {
+                return null;
+            }
+            List<IRemoteFileInfo> remoteFileByDir;
+            // Unlike the listing helpers, this call has no catch, so a listing failure reaches the
+            // caller.
+            remoteFileByDir = isolatedStorage.GetDirectoryListing( rootDirectoryNamePath);
+            foreach (IRemoteFileInfo item in remoteFileByDir)
+            {
+                string file = ((string)GetFileNameOf(item));
+                // The entry has to be a directory, and its name has to match exactly, including
+                // letter case.
+                if(IsDirectory2(item) && StringEquals(file,directoryPathName))
+                {
+                    return item;
+                }
+            }
+            return null;
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static string GetApplicationRelativePath(object application,object remoteFile)
+        {
+            string pathName;
+            if(remoteFile == null)
+            {
+                return string.Empty;
+            }
+            // The prefix is compared in lower case on both sides, so a difference in letter case
+            // between the product-id prefix and the entry name still matches. A name outside the
+            // prefix gives null, while a null entry gives an empty string; callers treat the empty
+            // string as the store root.
+            pathName=((string)ToLowerText(GetProductIdString(application)));
+            if(!StartsWithText(ToLowerText(GetRemoteFileName(remoteFile)),pathName))
+            {
+                return null;
+            }
+            // The prefix is cut by its length from the name as given, so the returned path keeps
+            // its own letter case. For example, with a 10-character prefix and a 25-character
+            // name, the result is the last 15 characters.
+            return (string)SubstringFrom(GetRemoteFileName(remoteFile),GetStringLength(pathName));
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static IRemoteFileInfo FindFirstMatch(object application,object directory,object fileOrDirectoryName)
+        {
+            IRemoteIsolatedStorageFile isolatedStorage;
+            string fullName;
+            List<IRemoteFileInfo> remoteFiles;
+            string nameOfFileOrDirectory = (string)fileOrDirectoryName;
+            if(application == null)
+            {
+                return null;
+            }
+            if(IsNullOrWhiteSpace(nameOfFileOrDirectory))
+            {
+                return null;
+            }
+            isolatedStorage = (IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            if(isolatedStorage == null)
+            {
+                return null;
+            }
+            fullName = ((string)GetRelativePath(application,directory));
+            remoteFiles = ListDirectoryFiltered(application,fullName, null);
+            // Names are compared exactly with ==, so letter case matters. The first match wins,
+            // and the result is null when nothing matches.
+            return remoteFiles.FirstOrDefault<IRemoteFileInfo>(item => GetFileName(item) == nameOfFileOrDirectory);
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static bool PathExists(object application,object directory,object name)
+        {
+            bool result;
+            IRemoteIsolatedStorageFile isolatedStorage;
+            string fullName;
+            if(application == null)
+            {
+                return false;
+            }
+            if(IsNullOrWhiteSpace(name))
+            {
+                return false;
+            }
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            if(isolatedStorage == null)
+            {
+                return false;
+            }
+            fullName = ((string)CombinePath(GetRelativePath(application,directory),name));
+            // Directories are checked first, and file existence is checked only when no directory
+            // has that path.
+            result =  RemoteDirectoryExists(isolatedStorage,fullName);
+            if(!result)
+            {
+                result =  RemoteFileExists(isolatedStorage,fullName);
+            }
+            return result;
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static IRemoteFileInfo GetOrCreateFileInfo(object application,object directory,object name)
+        {
+            IRemoteIsolatedStorageFile isolatedStorage;
+            string fullName;
+            if(application == null)
+            {
+                return null;
+            }
+            if(IsNullOrWhiteSpace(name))
+            {
+                return null;
+            }
+            isolatedStorage = (IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            if(isolatedStorage == null)
+            {
+                return null;
+            }
+            fullName = ((string)CombinePath(GetRelativePath(application,directory),name));
+            // The directory is created first and then looked up, so the caller gets the entry
+            // through the same exact-name search as FindFirstMatch.
+            CreateRemoteDirectory(isolatedStorage,fullName);
+            return (IRemoteFileInfo)FindFirstMatchAsObject(application,directory,name);
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static void DeleteDirectoryTree(object application,object directory,bool recursive)
+        {
+            if(application == null)
+            {
+                return;
+            }
+            IRemoteIsolatedStorageFile isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            if(isolatedStorage == null)
+            {
+                return;
+            }
+            // Nothing is deleted unless recursive is true.
+            if(recursive)
+            {
+                DeleteRemoteDirectory(isolatedStorage,directory);
+            }
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static void DeleteDirectoryIfExists(object application,object remoteFile)
+        {
+            IRemoteIsolatedStorageFile isolatedStorage;
+            string fullName;
+            FindRemoteFileAsObject(application,remoteFile);
+            if(application == null)
+            {
+                return;
+            }
+            if(remoteFile == null)
+            {
+                return;
+            }
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            if(isolatedStorage == null)
+            {
+                return;
+            }
+            fullName=((string)GetRelativePath(application,remoteFile));
+            // Only directory entries are removed; a file entry leaves the store untouched.
+            if(IsDirectory2(remoteFile))
+            {
+                DeleteRemoteDirectory(isolatedStorage,fullName);
+            }
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static void ReceiveFileToLocal(object application,object remoteFile,object localDirectory)
+        {
+            IRemoteIsolatedStorageFile isolatedStorage;
+            string fullName;
+            if(application == null)
+            {
+                return;
+            }
+            if(remoteFile == null)
+            {
+                return;
+            }
+            if(localDirectory == null)
+            {
+                return;
+            }
+            // Only files are copied here; directory entries are ignored.
+            if(IsDirectory2(remoteFile))
+            {
+                return;
+            }
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            if(isolatedStorage == null)
+            {
+                return;
+            }
+            // The local path is built from the remote file's last name segment. The final true
+            // passed below lets an existing local file be overwritten.
+            localDirectory= CombinePath(localDirectory,GetFileNameOf(remoteFile));
+            fullName = ((string)GetRelativePath(application,remoteFile));
+            ReceiveRemoteFile(isolatedStorage,fullName,localDirectory, true);
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static IRemoteFileInfo SendFileAndGetInfo(object application,object remoteDirectory,object localFile)
+        {
+            IRemoteIsolatedStorageFile isolatedStorage;
+            string directoryName,fileName,fullName;
+            if(application == null)
+            {
+                return null;
+            }
+            if(localFile == null)
+            {
+                return null;
+            }
+            // A null remoteDirectory uploads to the store root. Any non-null target has to be a
+            // directory.
+            if(remoteDirectory != null && ! IsDirectory2(remoteDirectory))
+            {
+                return null;
+            }
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            if(isolatedStorage == null)
+            {
+                return null;
+            }
+            directoryName = ((string)GetRelativePath(application,remoteDirectory));
+            fileName = ((string)GetFileSystemInfoName(new FileInfo((string)localFile)));
+            fullName = ((string)CombinePath(directoryName,fileName));
+            // The final argument is true, so an existing remote file with the same name is
+            // overwritten.
+            SendRemoteFile(isolatedStorage,localFile,fullName, true);
+            // The entry is looked up again after the upload, so the caller gets the device's info
+            // for the new file, or null if no entry with that exact name appears.
+            return ( IRemoteFileInfo)FindFirstMatchAsObject(application,remoteDirectory
+                                                        ,fileName);
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static void ReceiveDirectory(object application,object remoteDirectory,object localDirectory, bool bToAbsolute = true)
+        {
+            IRemoteIsolatedStorageFile isolatedStorage;
+            string fullName;
+            if(application == null)
+            {
+                return;
+            }
+            if(localDirectory == null)
+            {
+                return;
+            }
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            if(isolatedStorage == null)
+            {
+                return;
+            }
+            // Given a single file instead of a folder, the method copies just that file into
+            // localDirectory and returns.
+            if(remoteDirectory != null && ! IsDirectory2(remoteDirectory))
+            {
+                CopyFromDevice(application,remoteDirectory,localDirectory);
+                return;
+            }
+            fullName = ((string)GetRelativePath(application,remoteDirectory));
+            var directories = ListDirectoryFiltered(application,fullName,default(System.Nullable<bool>));
+            // The local target becomes localDirectory plus the remote folder's name, so every
+            // level of the tree adds one folder.
+            localDirectory= CombinePath(localDirectory,GetFileNameOf(remoteDirectory));
+            // With bToAbsolute true, the folder is created before anything is copied. With false,
+            // it is created only when a subdirectory entry is met. Recursive calls always pass
+            // true.
+            if(bToAbsolute)
+            {
+                CreateLocalDirectory(localDirectory);
+            }
+            foreach (IRemoteFileInfo entry in directories)
+            {
+                if(IsDirectory2(entry))
+                {
+                    if(!bToAbsolute)
+                    {
+                        CreateLocalDirectory(localDirectory);
+                    }
+                    ReceiveDirectory(application,entry,localDirectory,true);
+                }
+                else
+                {
+                    CopyFromDevice(application,entry,localDirectory);
+                }
+            }
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static IRemoteFileInfo SendDirectoryTree(object application,object remoteDirectory,object localDirectory,bool createRemoteDirectory = false)
+        {
+            IRemoteIsolatedStorageFile isolatedStorage;
+            string directoryName;
+            IRemoteFileInfo target;
+            string[]directoryEntries,fileEntries;
+            if(application == null)
+            {
+                return null;
+            }
+            if(localDirectory == null)
+            {
+                return null;
+            }
+            // A null remoteDirectory means the store root, because the relative path of null is an
+            // empty string. A non-null entry that is not a directory gives null.
+            if(remoteDirectory != null && ! IsDirectory2(remoteDirectory))
+            {
+                return null;
+            }
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            if(isolatedStorage==null)
+            {
+                return null;
+            }
+            // A path that is not an existing local directory is sent as a single file into
+            // remoteDirectory.
+            if(! LocalDirectoryExists(localDirectory))
+            {
+                return (IRemoteFileInfo)SendFileOrDirectory(application,remoteDirectory,localDirectory);
+            }
+            directoryName=((string)GetFileSystemInfoName(new DirectoryInfo((string)localDirectory)));
+            target=(IRemoteFileInfo)remoteDirectory;
+            // The top-level call leaves this flag false by default, so the contents land directly
+            // in remoteDirectory. Nested calls pass true, so each local subfolder gets a matching
+            // remote folder named after it, and the tree is mirrored below the first level.
+            if(createRemoteDirectory)
+            {
+                target=(IRemoteFileInfo)FindFileOrDirectory(application,remoteDirectory,directoryName);
+            }
+            directoryEntries=(string[])GetLocalDirectories(localDirectory);
+            // Subfolders are sent before the files of this folder. Each recursive call returns the
+            // remote folder it filled, and that value is not used here.
+            for(int i=0; i < directoryEntries.Length; i++)
+            {
+                // Directory.GetDirectories returns full paths when it is given a full path.
+                // Path.Combine returns the second argument unchanged when that argument is rooted,
+                // so Combine("C:\x", "C:\x\y") is still "C:\x\y".
+                var subDirectory=((string)CombinePath(localDirectory,directoryEntries[i]));
+                SendDirectoryTree(application,target,subDirectory,true);
+            }
+            fileEntries= (string[])GetLocalFiles(localDirectory);
+            for(int i=0; i < fileEntries.Length; i++)
+            {
+                var file=((string)CombinePath(localDirectory,fileEntries[i]));
+                SendFileOrDirectory(application,target,file);
+            }
+            return target;
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static FileStream CopyAndOpenFile(object application, object remoteFile, object localDirectory)
+        {
+            CopyFromDevice(application, remoteFile, localDirectory);
+            var pathName= (string)CombinePath(localDirectory, GetFileNameOf(remoteFile));
+            // The returned stream belongs to the caller and must be disposed by it. The downloaded
+            // copy stays in localDirectory.
+            return (FileStream)OpenFileForRead(pathName);
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static void SendFileByStream(object application, object remoteDirectory, object stream)
+        {
+            // Only the stream's file name is used; the stream's position and buffered data play no
+            // part.
+            SendFileOrDirectory(application, remoteDirectory, GetFileStreamName(stream));
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static string ReadFileText(object application, object remoteFile, object localDirectory)
+        {
+            // The downloaded copy is read through a local file, and that file is left on disk
+            // after reading.
+            using (var fs = (FileStream)OpenReadStream(application, remoteFile, localDirectory))
+            {
+                using (var reader = new StreamReader(fs))
+                {
+                    return (string)ReadToEnd2(reader);
+                }
+            }
+        }
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static void WriteFileText(object application, object remoteDirectory, object localPath, object text)
+        {
+            // FileMode.Create truncates any existing file at localPath before the text is written.
+            using (var fs= new FileStream((string)localPath, FileMode.Create))
+            {
+                using (var writer = new StreamWriter(fs))
+                {
+					WriteText(writer, text);
+					// The flush puts the written text on disk before the upload, which sends the
+					// file by its path rather than through the stream.
+					writer.Flush();
+					// The upload uses the stream's full file name while the stream is still open.
+					// The remote file gets the local file's name.
+					SendFileStream(application, remoteDirectory, fs);
+				}
+			}
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object GetRemoteFileName(object o)
+		{
+			return ((IRemoteFileInfo)o).Name;
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object GetFileSystemInfoName(object o)
+		{
+			return ((FileSystemInfo)o).Name;
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static Guid GetProductId(object o)
+		{
+			return ((IRemoteApplication)o).ProductID;
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object FormatString(object o, object r)
+		{
+			return string.Format((string)o, r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object GetRelativePath(object o, object r)
+		{
+			return GetApplicationRelativePath(o, r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object GetFileNameOf(object o)
+		{
+			return GetFileName(o);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static int GetStringLength(object o)
+		{
+			return ((string)o).Length;
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object SubstringRange(object o, int r, int v)
+		{
+			return ((string)o).Substring(r, v);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object GetPathSuffix(object o, object r)
+		{
+			return StripSuffix(o, r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object GetPathRoot(object o)
+		{
+			return Path.GetPathRoot((string)o);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object GetIsolatedStore2(object o)
+		{
+			return ((IRemoteApplication)o).GetIsolatedStore();
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static bool IsDirectory2(object o)
+		{
+			return ((IRemoteFileInfo)o).IsDirectory();
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static bool StringEquals(object o, object r)
+		{
+			return (string)o == (string)r;
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object GetProductIdString(object o)
+		{
+			return FormatProductId(o);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object ToLowerText(object o)
+		{
+			return ((string)o).ToLower();
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static bool StartsWithText(object o, object r)
+		{
+			return ((string)o).StartsWith((string)r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object SubstringFrom(object o, int r)
+		{
+			return ((string)o).Substring(r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static bool IsNullOrWhiteSpace(object o)
+		{
+			return string.IsNullOrWhiteSpace((string)o);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object CombinePath(object o, object r)
+		{
+			return Path.Combine((string)o, (string)r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static bool RemoteDirectoryExists(object o, object r)
+		{
+			return ((IRemoteIsolatedStorageFile)o).DirectoryExists((string)r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static bool RemoteFileExists(object o, object r)
+		{
+			return ((IRemoteIsolatedStorageFile)o).FileExists((string)r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static void CreateRemoteDirectory(object o, object r)
+		{
+			((IRemoteIsolatedStorageFile)o).CreateDirectory((string)r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object FindFirstMatchAsObject(object o, object r, object v)
+		{
+			return FindFirstMatch(o, r, v);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static void DeleteRemoteDirectory(object o, object r)
+		{
+			((IRemoteIsolatedStorageFile)o).DeleteDirectory((string)r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object FindRemoteFileAsObject(object o, object r)
+		{
+			return FindRemoteFile(o, r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static void ReceiveRemoteFile(object o, object r, object v, bool w)
+		{
+			((IRemoteIsolatedStorageFile)o).ReceiveFile((string)r, (string)v, w);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static void SendRemoteFile(object o, object r, object v, bool w)
+		{
+			((IRemoteIsolatedStorageFile)o).SendFile((string)r, (string)v, w);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object CreateLocalDirectory(object o)
+		{
+			return Directory.CreateDirectory((string)o);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static void CopyFromDevice(object o, object r, object v)
+		{
+			ReceiveFileToLocal(o, r, v);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static bool LocalDirectoryExists(object o)
+		{
+			return Directory.Exists((string)o);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object FindFileOrDirectory(object o, object r, object v)
+		{
+			return GetOrCreateFileInfo(o, r, v);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object GetLocalDirectories(object o)
+		{
+			return Directory.GetDirectories((string)o);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object GetLocalFiles(object o)
+		{
+			return Directory.GetFiles((string)o);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object SendFileOrDirectory(object o, object r, object v)
+		{
+			return SendFileAndGetInfo(o, r, v);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object OpenFileForRead(object o)
+		{
+			return File.OpenRead((string)o);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object GetFileStreamName(object o)
+		{
+			return ((FileStream)o).Name;
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object OpenReadStream(object o, object r, object v)
+		{
+			return CopyAndOpenFile(o, r, v);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static object ReadToEnd2(object o)
+		{
+			return ((TextReader)o).ReadToEnd();
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static void WriteText(object o, object r)
+		{
+			((TextWriter)o).Write((string)r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static void SendFileStream(object o, object r, object v)
+		{
+			SendFileByStream(o, r, v);
+		}
+	}
+}
