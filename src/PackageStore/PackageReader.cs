@@ -47,12 +47,12 @@ namespace PackageStore
 
 		internal static object ToEntry(object obj)
 		{
-			return PackageEntry.L7Q8UulnfU(obj);
+			return PackageEntry.CreateNode((Stream)obj);
 		}
 
 		internal static object GetEntryName(object obj)
 		{
-			return ((PackageEntry)obj).nwS8Hnu5Q0();
+			return ((PackageEntry)obj).GetFilePath();
 		}
 
 		internal static int CompareNames(object left, object right, bool ignoreCase)
@@ -62,7 +62,7 @@ namespace PackageStore
 
 		internal static object OpenFromStream(object entry, object stream)
 		{
-			return ((PackageEntry)entry).Kqf8nZ4Qdp((Stream)stream);
+			return ((PackageEntry)entry).Open((Stream)stream);
 		}
 	}
 }

@@ -111,7 +111,7 @@ namespace RemoteFileService
         [MethodImpl( MethodImplOptions.NoInlining )]
         public static string FormatProductId(object application)
         {
-            return (string)FormatString(Localization.Checks.XDi8Mce23q(1764), GetProductId(application));
+            return (string)FormatString(Localization.Checks.GetString(1764), GetProductId(application));
         }
         [MethodImpl( MethodImplOptions.NoInlining )]
         public static string StripSuffix(object application,object remoteFile)

@@ -5,6 +5,13 @@ namespace Microsoft.Phone.Tools
     public class InfoException : Exception
     {
         /// <summary>
+        /// The message is the code's name, which ToEnum maps back.
+        /// </summary>
+        public InfoException(InfoData data) : base(data.ToString())
+        {
+        }
+
+        /// <summary>
         /// Maps an error name to its InfoData value; any name that does not parse, including null
         /// or empty, yields OtherError.
         /// </summary>

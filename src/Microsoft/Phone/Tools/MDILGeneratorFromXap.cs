@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Microsoft.Build.Utilities;
-using Microsoft.Phone.Tools.Cancerbero;
 
 namespace Microsoft.Phone.Tools
 {

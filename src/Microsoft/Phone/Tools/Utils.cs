@@ -277,11 +277,11 @@ namespace Microsoft.Phone.Tools
 			// match in any case. Anything else must parse as an integer device index.
 			targetedDeviceCLower = targetedDeviceArg.ToLower();
 
-			if (targetedDeviceCLower.Equals(TargetedDevice.TargetedDeviceArgEmulator))
+			if (targetedDeviceCLower.Equals(LocaleCodeXd))
 				return new TargetedDevice(ETypeOfDevice.tdDefaultEmulator);
 
-			if (targetedDeviceCLower.Equals(TargetedDevice.TargetedDeviceArgDevice))
-				return new TargetedDevice(ETypeOfDevice.tdDevice);
+			if (targetedDeviceCLower.Equals(LocaleCodeDe))
+				return new TargetedDevice(ETypeOfDevice.tdDefaultDevice);
 
 			try
 			{

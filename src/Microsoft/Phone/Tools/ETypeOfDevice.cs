@@ -1,0 +1,9 @@
+namespace Microsoft.Phone.Tools
+{
+    public enum ETypeOfDevice
+    {
+        tdDefaultEmulator,
+        tdDefaultDevice,
+        tdIndexedDevice
+    }
+}

@@ -1,0 +1,11 @@
+namespace Microsoft.Phone.Tools
+{
+    public enum EXapDeployCmd
+    {
+        cmdInstallLaunch,
+        cmdUpdate,
+        cmdLaunch,
+        cmdUninstall,
+        cmdEnumerateDevices
+    }
+}
