@@ -273,10 +273,14 @@ namespace RemoteFileService
             {
                 return;
             }
-            // Nothing is deleted unless recursive is true.
+            // True deletes a folder with its contents, false a file.
             if(recursive)
             {
                 DeleteRemoteDirectory(isolatedStorage,directory);
+            }
+            else
+            {
+                DeleteRemoteFile(isolatedStorage,directory);
             }
         }
         [MethodImpl( MethodImplOptions.NoInlining )]
@@ -652,6 +656,11 @@ namespace RemoteFileService
 		internal static void DeleteRemoteDirectory(object o, object r)
 		{
 			((IRemoteIsolatedStorageFile)o).DeleteDirectory((string)r);
+		}
+	    [MethodImpl( MethodImplOptions.NoInlining )]
+		internal static void DeleteRemoteFile(object o, object r)
+		{
+			((IRemoteIsolatedStorageFile)o).DeleteFile((string)r);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
 		internal static object FindRemoteFileAsObject(object o, object r)

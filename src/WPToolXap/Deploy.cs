@@ -468,9 +468,9 @@ namespace WPToolXap
                     {
                         if (dirList.Count > 0)
                         {
-                            // Here the root test is IsNullOrWhiteSpace, so "\Name" (parent "")
-                            // uploads to the root instead of into "Name", unlike CreateDirectory.
-                            if (String.IsNullOrWhiteSpace(parentPath))
+                            // As in CreateDirectory, only a null parent (an empty directoryName)
+                            // means the root; "\Name" (parent "") uploads into "Name".
+                            if (parentPath == null)
                             {
                                 // Copy to root folder
                                 createdFile = RemoteStorageHelper.SendFileAndGetInfo(remoteApp, null, sourcePath);

@@ -257,12 +257,10 @@ namespace Microsoft.VisualStudio.CommonProject.SmartDevice.GenerateMDIL
 
             commandBuilder = new StringBuilder();
 
-            // The input folder is quoted with a trailing backslash before the closing quote, so
-            // the argument ends in \" followed by a space; the output folder below is quoted
-            // without it. Trimming trailing separators first keeps an input like C:\Xap\ from
-            // becoming C:\Xap\\ before the quote.
+            // Both folders are quoted without a trailing separator, so no closing quote is
+            // escaped by a backslash before it.
             commandBuilder.Append('"' + this.InputPath.Trim().TrimEnd(Path.DirectorySeparatorChar) +
-                "\\\" ");
+                "\" ");
 
             commandBuilder.Append('"' + this.OutputPath.Trim().TrimEnd(Path.DirectorySeparatorChar) +
                 "\" ");
