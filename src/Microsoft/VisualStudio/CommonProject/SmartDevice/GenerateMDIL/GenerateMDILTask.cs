@@ -30,6 +30,7 @@ namespace Microsoft.VisualStudio.CommonProject.SmartDevice.GenerateMDIL
         private string _fileListArgument;
         private string _sdkPath;
 
+        [Output]
         public int ErrorCode
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
