@@ -31,7 +31,7 @@ namespace PackageStore
 			}
 			PackageEntry entry = new PackageEntry();
 			reader.ReadUInt16(); // version needed to extract
-			ushort flags = reader.ReadUInt16();
+			reader.ReadUInt16(); // general purpose flags
 			entry.method = reader.ReadUInt16();
 			reader.ReadUInt32(); // modification time and date
 			reader.ReadUInt32(); // CRC-32
