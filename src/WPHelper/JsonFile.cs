@@ -79,6 +79,7 @@ namespace WPHelper
         /// <summary>
         /// Full file/directory path
         /// </summary>
+        [DataMember]
         public string FullName
         {
             get { return _FullName; }

@@ -371,11 +371,11 @@ namespace WPToolXap
 
                     List<IRemoteFileInfo> dirList = RemoteStorageHelper.ListDirectoryFiltered(remoteApp, parentPath, true);
 
-                    // Nothing is created when the listing is empty, so the first directory cannot
-                    // be made inside an empty parent.
+                    // The root needs no listed parent, so a directory can be made in an empty
+                    // store; any other parent has to be found in the listing.
                     if (dirList != null)
                     {
-                        if (dirList.Count > 0)
+                        if (parentPath == null || dirList.Count > 0)
                         {
                             if (parentPath == null)
                             {
@@ -466,7 +466,7 @@ namespace WPToolXap
 
                     if (dirList != null)
                     {
-                        if (dirList.Count > 0)
+                        if (parentPath == null || dirList.Count > 0)
                         {
                             // As in CreateDirectory, only a null parent (an empty directoryName)
                             // means the root; "\Name" (parent "") uploads into "Name".
@@ -497,8 +497,8 @@ namespace WPToolXap
                 LogHelper.Write(er, new[] { "Error" });
             }
 
-            // Success depends only on a returned file info; no matching directory, an empty
-            // listing or a missing app all give "Failed".
+            // Success depends only on a returned file info; no matching directory or a missing
+            // app gives "Failed".
             if (createdFile != null)
             {
                 return "{ Status: 'Success' }" ;

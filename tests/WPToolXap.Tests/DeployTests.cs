@@ -88,6 +88,7 @@ namespace WPToolXap.Tests
 
             Assert.Contains("\"Name\":\"Shared\",\"IsDirectory\":true", root);
             Assert.Contains("\"Length\":5", shared);
+            Assert.Contains("\"FullName\":\"\\\\Shared\\\\notes.txt\"", shared);
             Assert.Contains("\"Name\":\"notes.txt\",\"IsDirectory\":false", shared);
             Assert.Equal(string.Empty, this.deploy.GetFiles(pid, "Missing"));
         }
@@ -96,13 +97,13 @@ namespace WPToolXap.Tests
         public void CreateDirectoryAtTheRootAndInAFolder()
         {
             string pid = this.Installed();
+            Directory.Delete(this.Store("Shared"));
 
             Assert.Equal("{ Status: 'Success' }", this.deploy.CreateDirectory(pid, "", "Data"));
-            Assert.Equal("{ Status: 'Success' }", this.deploy.CreateDirectory(pid, "Shared", "Inner"));
-            Assert.Equal("{ Status: 'Success' }", this.deploy.CreateDirectory(pid, "Shared/Inner", "Deep"));
+            Assert.Equal("{ Status: 'Success' }", this.deploy.CreateDirectory(pid, "Data", "Inner"));
+            Assert.Equal("{ Status: 'Success' }", this.deploy.CreateDirectory(pid, "Data/Inner", "Deep"));
 
-            Assert.True(Directory.Exists(this.Store("Data")));
-            Assert.True(Directory.Exists(this.Store("Shared/Inner/Deep")));
+            Assert.True(Directory.Exists(this.Store("Data/Inner/Deep")));
             Assert.Equal("{ Status: 'Failed'}  ", this.deploy.CreateDirectory(pid, "Missing", "X"));
         }
 
@@ -111,9 +112,11 @@ namespace WPToolXap.Tests
         {
             string pid = this.Installed();
             string file = this.TextFile("notes.txt", "hello");
+            Directory.Delete(this.Store("Shared"));
 
-            Assert.Equal("{ Status: 'Success' }", this.deploy.UploadFile(pid, file, "Shared"));
             Assert.Equal("{ Status: 'Success' }", this.deploy.UploadFile(pid, file, ""));
+            Directory.CreateDirectory(this.Store("Shared"));
+            Assert.Equal("{ Status: 'Success' }", this.deploy.UploadFile(pid, file, "Shared"));
 
             Assert.Equal("hello", File.ReadAllText(this.Store("Shared/notes.txt")));
             Assert.Equal("hello", File.ReadAllText(this.Store("notes.txt")));
