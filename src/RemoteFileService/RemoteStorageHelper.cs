@@ -134,11 +134,16 @@ namespace RemoteFileService
             {
                 return null;
             }
-            directoryName =  ((string)GetPathSuffix(application,remoteFile));
+            directoryName =  ((string)GetPathSuffix(application,remoteFile)).TrimEnd('\\');
+            // An entry at the store root has no folder entry above it, and null is the root.
+            if(IsNullOrWhiteSpace(directoryName))
+            {
+                return null;
+            }
             // The last segment of the directory part is the name searched for, and the listing is
-            // taken at the root of that path.
+            // taken in the folder that holds it.
             directoryPathName =  ((string)GetFileSystemInfoName(new DirectoryInfo( directoryName)));
-            rootDirectoryNamePath=((string)GetPathRoot(directoryName));
+            rootDirectoryNamePath=((string)GetParentPath(directoryName));
             IRemoteIsolatedStorageFile isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
             if(isolatedStorage == null)
             {
@@ -408,20 +413,20 @@ namespace RemoteFileService
             // level of the tree adds one folder.
             localDirectory= CombinePath(localDirectory,GetFileNameOf(remoteDirectory));
             // With bToAbsolute true, the folder is created before anything is copied. With false,
-            // it is created only when a subdirectory entry is met. Recursive calls always pass
-            // true.
+            // it is created only when an entry is met, so an empty remote folder makes none.
+            // Recursive calls always pass true.
             if(bToAbsolute)
             {
                 CreateLocalDirectory(localDirectory);
             }
             foreach (IRemoteFileInfo entry in directories)
             {
+                if(!bToAbsolute)
+                {
+                    CreateLocalDirectory(localDirectory);
+                }
                 if(IsDirectory2(entry))
                 {
-                    if(!bToAbsolute)
-                    {
-                        CreateLocalDirectory(localDirectory);
-                    }
                     ReceiveDirectory(application,entry,localDirectory,true);
                 }
                 else
@@ -583,9 +588,9 @@ namespace RemoteFileService
 			return StripSuffix(o, r);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetPathRoot(object o)
+		internal static object GetParentPath(object o)
 		{
-			return Path.GetPathRoot((string)o);
+			return Path.GetDirectoryName((string)o);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
 		internal static object GetIsolatedStore2(object o)
