@@ -174,10 +174,10 @@ namespace Microsoft.Phone.Tools
             {
                 if (string.IsNullOrWhiteSpace(this.tempDirectory))
                 {
-                    // The package path itself is embedded in the folder name, so each package gets
-                    // its own folder under the per-user local data folder; the folder is computed
-                    // once and cached.
-                    this.tempDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), string.Format(@"ExtractedXaps\{0}-{1}", this.xapFilePath, DIRECTORY_SEARCH));
+                    // The package's file name, not its whole path, names the folder, so each
+                    // package file gets its own folder under the per-user local data folder; the
+                    // folder is computed once and cached.
+                    this.tempDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), string.Format(@"ExtractedXaps\{0}-{1}", Path.GetFileName(this.xapFilePath), DIRECTORY_SEARCH));
                 }
                 return this.tempDirectory;
             }
