@@ -14,9 +14,11 @@ namespace WPHelper
         public static void Write(Exception ex, params string[] message)
         {
             // Path is dated folder then hour without zero padding, e.g. 20240105\9\; AppDir from
-            // BaseDirectory already ends in a separator.
-            string dir = AppDir + WPHelper.Constants.LOGPATH + DateTime.Now.ToString("yyyyMMdd") + "\\" + DateTime.Now.Hour + "\\";
-            string file = "Exception_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+            // BaseDirectory already ends in a separator. The clock is read once, so folder, file
+            // and stamp agree.
+            DateTime now = DateTime.Now;
+            string dir = AppDir + WPHelper.Constants.LOGPATH + now.ToString("yyyyMMdd") + "\\" + now.Hour + "\\";
+            string file = "Exception_" + now.ToString("yyyyMMdd") + ".txt";
 
             // Every failure is swallowed so logging can never throw into the caller.
             try
@@ -38,7 +40,7 @@ namespace WPHelper
                     title = message[0];
 
                 // Only minutes and seconds are stamped, since date and hour come from the path.
-                File.AppendAllText(dir + file, "\r\n" + title + ":" + DateTime.Now.ToString("mm:ss") + "=========\r\n" + ex.Message + "\r\n" + ex.Source + "\r\n" + ex.StackTrace + "\r\n");
+                File.AppendAllText(dir + file, "\r\n" + title + ":" + now.ToString("mm:ss") + "=========\r\n" + ex.Message + "\r\n" + ex.Source + "\r\n" + ex.StackTrace + "\r\n");
             }
             catch
             {
@@ -51,8 +53,9 @@ namespace WPHelper
         /// </summary>
         public static void Write(string message)
         {
-            string dir = AppDir + WPHelper.Constants.LOGPATH + DateTime.Now.ToString("yyyyMMdd") + "\\" + DateTime.Now.Hour + "\\";
-            string file = "Log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+            DateTime now = DateTime.Now;
+            string dir = AppDir + WPHelper.Constants.LOGPATH + now.ToString("yyyyMMdd") + "\\" + now.Hour + "\\";
+            string file = "Log_" + now.ToString("yyyyMMdd") + ".txt";
 
             try
             {
@@ -64,7 +67,7 @@ namespace WPHelper
                 catch
                 {
                 }
-                File.AppendAllText(dir + file, "\r\n" + DateTime.Now.ToString("mm:ss") + ":" + message + "\r\n");
+                File.AppendAllText(dir + file, "\r\n" + now.ToString("mm:ss") + ":" + message + "\r\n");
 
             }
             catch

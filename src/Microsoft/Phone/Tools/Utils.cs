@@ -174,9 +174,11 @@ namespace Microsoft.Phone.Tools
 				return false;
 			}
 
-			// A package that cannot be read yields an empty list, and the loop below then returns
-			// true with nothing extracted; errorCode holds the cause.
+			// A package that cannot be read yields an empty list, and nothing extracted is a
+			// failure; errorCode holds the cause of a read error.
 			List<string> lAllFileNames = ReadMDILFileList(XapFullPath);
+			if (lAllFileNames.Count == 0)
+				return false;
 
 			foreach (var currentFileInXap in lAllFileNames)
 			{

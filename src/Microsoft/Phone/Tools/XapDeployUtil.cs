@@ -66,13 +66,28 @@ namespace Microsoft.Phone.Tools
 
                 case EXapDeployCmd.cmdUpdate:
                     // For update and install the argument is a package file path instead of an id.
+                    // This instance runs no later command, so its temp files are deleted here.
                     util._xapArg = cmdArg;
-                    util.UpdateApplication(deviceInfo, util._xapArg);
+                    try
+                    {
+                        util.UpdateApplication(deviceInfo, util._xapArg);
+                    }
+                    finally
+                    {
+                        util.DeleteTemporaryFiles();
+                    }
                     return;
 
                 case EXapDeployCmd.cmdInstallLaunch:
                     util._xapArg = cmdArg;
-                    util.InstallApplication(deviceInfo, util._xapArg);
+                    try
+                    {
+                        util.InstallApplication(deviceInfo, util._xapArg);
+                    }
+                    finally
+                    {
+                        util.DeleteTemporaryFiles();
+                    }
                     return;
             }
         }

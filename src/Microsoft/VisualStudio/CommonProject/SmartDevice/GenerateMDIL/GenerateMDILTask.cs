@@ -108,10 +108,11 @@ namespace Microsoft.VisualStudio.CommonProject.SmartDevice.GenerateMDIL
                 if (String.IsNullOrWhiteSpace(this._sdkPath))
                 {
                     var path = Path.Combine(Path.Combine(Localization.Checks.GetString(2318), string.Concat(Localization.Checks.GetString(2452), this._sdkVersion.ToString())), Localization.Checks.GetString(2458));
-                    // Registry.GetValue returns null when the key or value is absent, and
-                    // Path.Combine then throws, so a machine without the SDK fails here rather
-                    // than in the File.Exists check in Execute.
-                    this._sdkPath = Path.Combine((string)Registry.GetValue(path, "Install Path", null), Localization.Checks.GetString(2514));
+                    // Registry.GetValue returns null when the key or value is absent; the folder
+                    // then stays empty, so a machine without the SDK fails the File.Exists check
+                    // in Execute with 9999.
+                    var installPath = (string)Registry.GetValue(path, "Install Path", null);
+                    this._sdkPath = installPath == null ? string.Empty : Path.Combine(installPath, Localization.Checks.GetString(2514));
                 }
                 return this._sdkPath;
             }
@@ -215,6 +216,7 @@ namespace Microsoft.VisualStudio.CommonProject.SmartDevice.GenerateMDIL
             // Waits without a timeout; a compiler that never exits blocks the build.
             process.WaitForExit();
             ErrorCode = process.ExitCode;
+            process.Dispose();
 
             // Only exit code 0 counts as success; every other code is kept in ErrorCode for the
             // caller.
