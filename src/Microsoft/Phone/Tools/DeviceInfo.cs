@@ -12,7 +12,7 @@ namespace Microsoft.Phone.Tools
             this.id = id;
         }
 
-        public string stqaoclqx()
+        public string GetId()
         {
             return this.id;
         }

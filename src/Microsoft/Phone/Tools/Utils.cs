@@ -28,8 +28,8 @@ namespace Microsoft.Phone.Tools
 		private const string RuntimeType = "RuntimeType";
 
 		public static int errorCode = 0;
-		internal const string LocaleCodeDe = "de";
-		internal const string LocaleCodeXd = "xd";
+		internal const string TargetedDeviceArgDevice = "de";
+		internal const string TargetedDeviceArgEmulator = "xd";
 
 		private const string MDILFileListFile = @"MDILFileList.xml";
 		private static readonly Version mediumTrustMinVersion;
@@ -176,7 +176,7 @@ namespace Microsoft.Phone.Tools
 
 			// A package that cannot be read yields an empty list, and nothing extracted is a
 			// failure; errorCode holds the cause of a read error.
-			List<string> lAllFileNames = ReadMDILFileList(XapFullPath);
+			List<string> lAllFileNames = ReadXapFileList(XapFullPath);
 			if (lAllFileNames.Count == 0)
 				return false;
 
@@ -198,7 +198,7 @@ namespace Microsoft.Phone.Tools
 		/// <param name="xapFile">location of xap file</param>
 		/// <param name="app">RemoteApplication</param>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static void GenerateNDeployMDILxXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXXX(string xapFile, IRemoteApplication app)
+		public static void GenerateNDeployMDIL(string xapFile, IRemoteApplication app)
 		{
 			IGenerateMDIL mdilGenerator = new MDILGeneratorFromXap(xapFile);
 			// Generate MDIL
@@ -242,9 +242,9 @@ namespace Microsoft.Phone.Tools
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private static List<String> ReadMDILFileList(string file)
+		private static List<String> ReadXapFileList(string file)
 		{
-			List<string> mdilFileList = new List<string>();
+			List<string> fileList = new List<string>();
 			try
 			{
 				using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
@@ -252,7 +252,7 @@ namespace Microsoft.Phone.Tools
 					PackageEntry node = PackageEntry.CreateNode(fs);
 					while (null != node)
 					{
-						mdilFileList.Add(node.GetFilePath());
+						fileList.Add(node.GetFilePath());
 						node = PackageEntry.CreateNode(fs);
 					}
 				}
@@ -262,7 +262,7 @@ namespace Microsoft.Phone.Tools
 				errorCode = e.HResult;
 			}
 
-			return mdilFileList;
+			return fileList;
 		}
 
 		/// <summary>
@@ -273,22 +273,22 @@ namespace Microsoft.Phone.Tools
 		public static TargetedDevice GetTargetedDevice(string targetedDeviceArg)
 		{
 			TargetedDevice targetedDevice;
-			string targetedDeviceCLower;
+			string targetedDeviceLower;
 
 			// The argument is lowercased before comparison, so the emulator and device keywords
 			// match in any case. Anything else must parse as an integer device index.
-			targetedDeviceCLower = targetedDeviceArg.ToLower();
+			targetedDeviceLower = targetedDeviceArg.ToLower();
 
-			if (targetedDeviceCLower.Equals(LocaleCodeXd))
+			if (targetedDeviceLower.Equals(TargetedDeviceArgEmulator))
 				return new TargetedDevice(ETypeOfDevice.tdDefaultEmulator);
 
-			if (targetedDeviceCLower.Equals(LocaleCodeDe))
+			if (targetedDeviceLower.Equals(TargetedDeviceArgDevice))
 				return new TargetedDevice(ETypeOfDevice.tdDefaultDevice);
 
 			try
 			{
 				targetedDevice = new TargetedDevice(ETypeOfDevice.tdIndexedDevice,
-					int.Parse(targetedDeviceCLower));
+					int.Parse(targetedDeviceLower));
 			}
 			catch
 			{
@@ -304,7 +304,7 @@ namespace Microsoft.Phone.Tools
 		public static void InstallApplication(DeviceInfo deviceInfo, Guid appGuid, Version appVersion, string applicationGenre, string iconFile, string xapFile, bool isNative)
 		{
 			// Obtain the Connectable device
-			ConnectableDevice conDevice = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID).GetConnectableDevice(deviceInfo.stqaoclqx());
+			ConnectableDevice conDevice = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID).GetConnectableDevice(deviceInfo.GetId());
 			IDevice device = conDevice.Connect();
 
 			ISystemInfo systemInfo = device.GetSystemInfo();
@@ -405,7 +405,7 @@ namespace Microsoft.Phone.Tools
 		public static void LaunchApplication(DeviceInfo deviceInfo, Guid appGuid)
 		{
 			// Fetch information about specified device.
-			IDevice device = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID).GetConnectableDevice(deviceInfo.stqaoclqx()).Connect();
+			IDevice device = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID).GetConnectableDevice(deviceInfo.GetId()).Connect();
 			device.GetApplication(appGuid).Launch();
 			device.Disconnect();
 		}
@@ -438,14 +438,14 @@ namespace Microsoft.Phone.Tools
 						// external entities or files.
 						XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
 						XPathNavigator appManifestXPath = new XPathDocument(XmlReader.Create(fileStream, settings)).CreateNavigator();
-						XPathNavigator NativePath = appManifestXPath.SelectSingleNode(NativeElementPath);
+						XPathNavigator appElement = appManifestXPath.SelectSingleNode(NativeElementPath);
 
 						// A missing App element or an invalid ProductID throws and is caught
 						// below, leaving the remaining outputs at their defaults.
-						xapGuid = new Guid(NativePath.GetAttribute(ProductIdAttributeName, string.Empty));
+						xapGuid = new Guid(appElement.GetAttribute(ProductIdAttributeName, string.Empty));
 						// The runtime type is compared case-insensitively; only "Modern Native"
 						// marks the app native.
-						if (string.Equals(NativePath.GetAttribute(RuntimeType, string.Empty), NativeApplicationType, StringComparison.OrdinalIgnoreCase))
+						if (string.Equals(appElement.GetAttribute(RuntimeType, string.Empty), NativeApplicationType, StringComparison.OrdinalIgnoreCase))
 						{
 							isNative = true;
 						}
@@ -482,7 +482,7 @@ namespace Microsoft.Phone.Tools
 			IDevice device = null;
 			MultiTargetingConnectivity mtc = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID);
 
-			device = mtc.GetConnectableDevice(deviceInfo.stqaoclqx()).Connect();
+			device = mtc.GetConnectableDevice(deviceInfo.GetId()).Connect();
 			device.GetApplication(appGuid).Uninstall();
 			device.Disconnect();
 		}
@@ -493,7 +493,7 @@ namespace Microsoft.Phone.Tools
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void UpdateApplication(DeviceInfo deviceInfo, Guid appGuid, string applicationGenre, string iconFile, string xapFile, bool isNative)
 		{
-			ConnectableDevice conDevice = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID).GetConnectableDevice(deviceInfo.stqaoclqx());
+			ConnectableDevice conDevice = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID).GetConnectableDevice(deviceInfo.GetId());
 			IDevice device = conDevice.Connect();
 			// The app is looked up before the update; no installed check is made here.
 			IRemoteApplication app = device.GetApplication(appGuid);
@@ -514,7 +514,7 @@ namespace Microsoft.Phone.Tools
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string GetInstallsApplications(DeviceInfo deviceInfo)
 		{
-			ConnectableDevice conDevice = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID).GetConnectableDevice(deviceInfo.stqaoclqx());
+			ConnectableDevice conDevice = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID).GetConnectableDevice(deviceInfo.GetId());
 			IDevice device = conDevice.Connect();
 
 			Collection<IRemoteApplication> installedApplications = device.GetInstalledApplications();
@@ -571,7 +571,7 @@ namespace Microsoft.Phone.Tools
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static IRemoteApplication GetApplication(DeviceInfo deviceInfo, Guid appGuid)
 		{
-			IDevice device = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID).GetConnectableDevice(deviceInfo.stqaoclqx()).Connect();
+			IDevice device = new MultiTargetingConnectivity(CultureInfo.CurrentUICulture.LCID).GetConnectableDevice(deviceInfo.GetId()).Connect();
 			// The application object is returned after the device is disconnected, so calls on it
 			// may need a new connection.
 			IRemoteApplication app = device.GetApplication(appGuid);
