@@ -40,7 +40,7 @@ namespace Microsoft.Phone.Tools
             // picking a device.
             if (td != null)
             {
-                deviceInfo = (DeviceInfo) util.GetDeviceInfo(td);
+                deviceInfo = util.GetDeviceInfo(td);
             }
             else
             {
@@ -56,7 +56,7 @@ namespace Microsoft.Phone.Tools
                     return;
 
                 case EXapDeployCmd.cmdEnumerateDevices:
-                    xapDeployResult = (string[]) util.EnumerateDevices();
+                    xapDeployResult = util.EnumerateDevices();
                     return;
 
                 case EXapDeployCmd.cmdLaunch:
@@ -128,30 +128,30 @@ namespace Microsoft.Phone.Tools
                     try
                     {
                         string defaultDeviceId = this._connectivity.GetDefaultDeviceId();
-                        ConnectableDevice device2 = this._connectivity.GetConnectableDevice(defaultDeviceId);
-                        if (device2.IsEmulator())
+                        ConnectableDevice defaultDevice = this._connectivity.GetConnectableDevice(defaultDeviceId);
+                        if (defaultDevice.IsEmulator())
                         {
-                            return new DeviceInfo(device2.Id, device2.Name);
+                            return new DeviceInfo(defaultDevice.Id, defaultDevice.Name);
                         }
                     }
                     catch (Exception)
                     {
                     }
-                    foreach (ConnectableDevice device3 in this._connectivity.GetConnectableDevices(false))
+                    foreach (ConnectableDevice emulator in this._connectivity.GetConnectableDevices(false))
                     {
-                        if (device3.IsEmulator())
+                        if (emulator.IsEmulator())
                         {
-                            return new DeviceInfo(device3.Id, device3.Name);
+                            return new DeviceInfo(emulator.Id, emulator.Name);
                         }
                     }
                     break;
 
                 case ETypeOfDevice.tdDefaultDevice:
-                    foreach (ConnectableDevice device4 in this._connectivity.GetConnectableDevices(false))
+                    foreach (ConnectableDevice phone in this._connectivity.GetConnectableDevices(false))
                     {
-                        if (!device4.IsEmulator())
+                        if (!phone.IsEmulator())
                         {
-                            return new DeviceInfo(device4.Id, device4.Name);
+                            return new DeviceInfo(phone.Id, phone.Name);
                         }
                     }
                     break;
@@ -164,7 +164,7 @@ namespace Microsoft.Phone.Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void InstallApplication(DeviceInfo deviceInfo, string xapFilePath)
         {
-            Guid? nullable;
+            Guid? productId;
             Version requiredDeviceVersion;
             bool isNative;
             if (!File.Exists(xapFilePath))
@@ -180,18 +180,18 @@ namespace Microsoft.Phone.Tools
             this._temporaryXapFilePath = Path.GetTempFileName();
             File.Copy(xapFilePath, this._temporaryXapFilePath, true);
             File.SetAttributes(this._temporaryXapFilePath, FileAttributes.Normal);
-            Utils.ReadWMAppManifestXaml(this._temporaryXapFilePath, out nullable, out requiredDeviceVersion, out isNative);
+            Utils.ReadWMAppManifestXaml(this._temporaryXapFilePath, out productId, out requiredDeviceVersion, out isNative);
             // The icon is extracted before the product id is checked, so a package without an id
             // still leaves both temp files behind until the next install or update on this
             // instance.
             this._iconFilePath = Utils.ExtractIconFile(this._temporaryXapFilePath);
             // A missing product id in the manifest marks the package as invalid; nothing is sent
             // to the target.
-            if (nullable == null)
+            if (productId == null)
             {
                 throw new InfoException(InfoData.XapFileIsInvalid);
             }
-            Utils.InstallApplication(deviceInfo, nullable.Value, requiredDeviceVersion, "(Glue Assembly)", this._iconFilePath, this._temporaryXapFilePath, isNative);
+            Utils.InstallApplication(deviceInfo, productId.Value, requiredDeviceVersion, "(Glue Assembly)", this._iconFilePath, this._temporaryXapFilePath, isNative);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -210,7 +210,7 @@ namespace Microsoft.Phone.Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateApplication(DeviceInfo deviceInfo, string xapFilePath)
         {
-            Guid? nullable;
+            Guid? productId;
             Version requiredDeviceVersion;
             bool isNative;
             if (!File.Exists(xapFilePath))
@@ -221,13 +221,13 @@ namespace Microsoft.Phone.Tools
             this._temporaryXapFilePath = Path.GetTempFileName();
             File.Copy(xapFilePath, this._temporaryXapFilePath, true);
             File.SetAttributes(this._temporaryXapFilePath, FileAttributes.Normal);
-            Utils.ReadWMAppManifestXaml(this._temporaryXapFilePath, out nullable, out requiredDeviceVersion, out isNative);
+            Utils.ReadWMAppManifestXaml(this._temporaryXapFilePath, out productId, out requiredDeviceVersion, out isNative);
             this._iconFilePath = Utils.ExtractIconFile(this._temporaryXapFilePath);
-            if (nullable == null)
+            if (productId == null)
             {
                 throw new InfoException(InfoData.XapFileIsInvalid);
             }
-            Utils.UpdateApplication(deviceInfo, nullable.Value, "(Glue Assembly)", this._iconFilePath, this._temporaryXapFilePath, isNative);
+            Utils.UpdateApplication(deviceInfo, productId.Value, "(Glue Assembly)", this._iconFilePath, this._temporaryXapFilePath, isNative);
         }
     }
 }
