@@ -94,9 +94,7 @@ namespace Microsoft.Phone.Tools
         /// </summary>
         private InfoData MapErrorCode(int errorCode)
         {
-            int retVal = errorCode;
-
-            switch (retVal)
+            switch (errorCode)
             {
                 case 1006:
                     return InfoData.MDILGenerationFail_1006;

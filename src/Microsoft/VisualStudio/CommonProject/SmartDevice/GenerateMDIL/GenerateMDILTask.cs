@@ -111,7 +111,7 @@ namespace Microsoft.VisualStudio.CommonProject.SmartDevice.GenerateMDIL
                     // Registry.GetValue returns null when the key or value is absent; the folder
                     // then stays empty, so a machine without the SDK fails the File.Exists check
                     // in Execute with 9999.
-                    var installPath = (string)Registry.GetValue(path, "Install Path", null);
+                    var installPath = (string)Registry.GetValue(path, InstallPathValueName, null);
                     this._sdkPath = installPath == null ? string.Empty : Path.Combine(installPath, Localization.Checks.GetString(2514));
                 }
                 return this._sdkPath;
@@ -185,18 +185,18 @@ namespace Microsoft.VisualStudio.CommonProject.SmartDevice.GenerateMDIL
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Initialize(string inputPath, string outputPath, string[] fileList, string mDILXapCompileFolder)
+        public void Initialize(string inputPath, string outputPath, string[] fileList, string mdilXapCompileFolder)
         {
             InputPath = inputPath;
             OutputPath = outputPath;
             FileList = fileList;
-            MDILXapCompileFolder = mDILXapCompileFolder;
+            MDILXapCompileFolder = mdilXapCompileFolder;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Execute()
         {
-            bool flag;
+            bool succeeded;
             Process process;
 
             if (!File.Exists(this.MDILXapCompileExePath))
@@ -206,7 +206,7 @@ namespace Microsoft.VisualStudio.CommonProject.SmartDevice.GenerateMDIL
                 ErrorCode = 9999;
                 return false;
             }
-            flag = false;
+            succeeded = false;
             process = new Process();
             process.StartInfo.Arguments = this.BuildCommand();
             process.StartInfo.FileName = this.MDILXapCompileExePath;
@@ -222,10 +222,10 @@ namespace Microsoft.VisualStudio.CommonProject.SmartDevice.GenerateMDIL
             // caller.
             if (ErrorCode == 0)
             {
-                flag = true;
+                succeeded = true;
             }
             Trace.WriteLine(Localization.Checks.GetString(1884) + ErrorCode);
-            return flag;
+            return succeeded;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -256,9 +256,7 @@ namespace Microsoft.VisualStudio.CommonProject.SmartDevice.GenerateMDIL
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string BuildCommand()
         {
-            StringBuilder commandBuilder = null;
-
-            commandBuilder = new StringBuilder();
+            StringBuilder commandBuilder = new StringBuilder();
 
             // Both folders are quoted without a trailing separator, so no closing quote is
             // escaped by a backslash before it.
