@@ -15,8 +15,8 @@ namespace WPToolXap
     [ClassInterface(ClassInterfaceType.None)]
     public class Deploy : IDeploy
     {
-        string manifestPath;
-        string tempXapFolder;
+        string iconFilePath;
+        string tempXapFile;
 
         public int DeployXap(string xapfilepath)
         {
@@ -38,31 +38,31 @@ namespace WPToolXap
                 return 10001;
             }
 
-            // Runs before tempXapFolder is reassigned, so the copy and icon file from the previous
+            // Runs before tempXapFile is reassigned, so the copy and icon file from the previous
             // call are deleted; files from the final call stay until the next call.
             CleanUpTempFiles();
 
             try
             {
                 // GetTempFileName creates an empty file with a unique name; the package is copied
-                // over it, so despite the field name this is a file, not a folder.
-                tempXapFolder = Path.GetTempFileName();
-                File.Copy(xapfilepath, tempXapFolder, true);
+                // over it.
+                tempXapFile = Path.GetTempFileName();
+                File.Copy(xapfilepath, tempXapFile, true);
                 // Clears attributes such as read-only carried over by the copy, so
                 // CleanUpTempFiles can delete it on a later call.
-                File.SetAttributes(tempXapFolder, FileAttributes.Normal);
+                File.SetAttributes(tempXapFile, FileAttributes.Normal);
 
                 Guid? productGuid;
                 Version version = null;
                 Boolean isNative;
 
-                Utils.ReadWMAppManifestXaml(tempXapFolder, out productGuid, out version, out isNative);
+                Utils.ReadWMAppManifestXaml(tempXapFile, out productGuid, out version, out isNative);
 
-                manifestPath = Utils.ExtractIconFile(tempXapFolder);
+                iconFilePath = Utils.ExtractIconFile(tempXapFile);
 
                 // All three values are required by InstallApplication; a missing icon path fails
                 // here with 10002 even when the product ID was read.
-                if (!productGuid.HasValue || manifestPath == null || version == null)
+                if (!productGuid.HasValue || iconFilePath == null || version == null)
                 {
                     WriteBlob("Invalid xapfilepath as input parameter");
                     return 10002;
@@ -78,8 +78,8 @@ namespace WPToolXap
                         productGuid.Value,
                         version,
                         "Caption",
-                        manifestPath,
-                        tempXapFolder,
+                        iconFilePath,
+                        tempXapFile,
                         isNative);
 
                     WriteBlob("Deployment is Successful.");
@@ -207,17 +207,17 @@ namespace WPToolXap
 
             try
             {
-                tempXapFolder = Path.GetTempFileName();
-                File.Copy(xapfilepath, tempXapFolder, true);
-                File.SetAttributes(tempXapFolder, FileAttributes.Normal);
+                tempXapFile = Path.GetTempFileName();
+                File.Copy(xapfilepath, tempXapFile, true);
+                File.SetAttributes(tempXapFile, FileAttributes.Normal);
 
                 Version version = null;
                 bool isNative;
-                Utils.ReadWMAppManifestXaml(tempXapFolder, out productGuid, out version, out isNative);
+                Utils.ReadWMAppManifestXaml(tempXapFile, out productGuid, out version, out isNative);
 
                 // The icon is extracted even though only the product ID is used, so that the next
                 // CleanUpTempFiles call has a file to delete.
-                manifestPath = Utils.ExtractIconFile(tempXapFolder);
+                iconFilePath = Utils.ExtractIconFile(tempXapFile);
 
                 if (!productGuid.HasValue)
                 {
@@ -238,9 +238,9 @@ namespace WPToolXap
         {
             // File.Exists returns false for null, so this is a no-op on the first call when
             // neither field is set.
-            if (File.Exists(tempXapFolder)) File.Delete(tempXapFolder);
+            if (File.Exists(tempXapFile)) File.Delete(tempXapFile);
 
-            if (File.Exists(manifestPath)) File.Delete(manifestPath);
+            if (File.Exists(iconFilePath)) File.Delete(iconFilePath);
 
         }
 
@@ -415,7 +415,6 @@ namespace WPToolXap
         public string UploadFile(string productID, string sourcePath, string directoryName)
         {
             Guid appGuid;
-            IRemoteFileInfo createdDirectory = null;
             IRemoteFileInfo createdFile = null;
 
             if (!Guid.TryParse(productID,out appGuid))
@@ -481,8 +480,7 @@ namespace WPToolXap
                                 {
                                     if (String.Compare(newDirectory, new FileInfo(remoteFile.Name).Name, true) == 0)
                                     {
-                                        createdDirectory = remoteFile;
-                                        createdFile = RemoteStorageHelper.SendFileAndGetInfo(remoteApp, createdDirectory, sourcePath);
+                                        createdFile = RemoteStorageHelper.SendFileAndGetInfo(remoteApp, remoteFile, sourcePath);
                                     }
                                 }
                             }
@@ -492,7 +490,6 @@ namespace WPToolXap
             }
             catch (Exception er)
             {
-                createdDirectory = null;
                 createdFile = null;
                 LogHelper.Write(er, new[] { "Error" });
             }
