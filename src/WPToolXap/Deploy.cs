@@ -35,7 +35,7 @@ namespace WPToolXap
             if (!File.Exists(xapfilepath))
             {
                 WriteBlob("Pinged");
-                return 10001;
+                return (int)InfoData.XapFileNotFound;
             }
 
             // Runs before tempXapFile is reassigned, so the copy and icon file from the previous
@@ -65,7 +65,7 @@ namespace WPToolXap
                 if (!productGuid.HasValue || iconFilePath == null || version == null)
                 {
                     WriteBlob("Invalid xapfilepath as input parameter");
-                    return 10002;
+                    return (int)InfoData.XapFileIsInvalid;
                 }
 
                 DeviceInfo[] devices = Utils.GetDevices();
@@ -83,7 +83,7 @@ namespace WPToolXap
                         isNative);
 
                     WriteBlob("Deployment is Successful.");
-                    return 10000;
+                    return (int)InfoData.Complete;
                 }
                 catch (Exception err)
                 {
@@ -103,7 +103,7 @@ namespace WPToolXap
                     }
                     else
                     {
-                        return 99999;
+                        return (int)InfoData.OtherError;
                     }
                 }
             }
@@ -111,7 +111,7 @@ namespace WPToolXap
             {
                 WriteBlob(err.Message);
 
-                return 99999;
+                return (int)InfoData.OtherError;
             }
         }
 
@@ -127,7 +127,7 @@ namespace WPToolXap
                 if (!Guid.TryParse(pid, out productGuid))
                 {
                     WriteBlob("Unable to parse the ProductID provided as argument.");
-                    return 11001;
+                    return (int)InfoData.PidError;
                 }
 
                 DeviceInfo[] devices = Utils.GetDevices();
@@ -136,18 +136,18 @@ namespace WPToolXap
                 {
                     Utils.UninstallApplication(device, productGuid);
                     WriteBlob("Uninstall Successful");
-                    return 10000;
+                    return (int)InfoData.Complete;
                 }
                 catch (Exception err)
                 {
                     WriteBlob(err.Message);
-                    return 99999;
+                    return (int)InfoData.OtherError;
                 }
             }
             catch (Exception err)
             {
                 WriteBlob(err.Message);
-                return 99999;
+                return (int)InfoData.OtherError;
             }
         }
 
@@ -198,7 +198,7 @@ namespace WPToolXap
                 WriteBlob("Pinged");
                 // Returns the same numeric codes as DeployXap, but as strings, so callers must
                 // tell a code from a GUID by format.
-                return 10001.ToString();
+                return ((int)InfoData.XapFileNotFound).ToString();
             }
 
             CleanUpTempFiles();
@@ -222,7 +222,7 @@ namespace WPToolXap
                 if (!productGuid.HasValue)
                 {
                     WriteBlob("Invalid xapfilepath as input parameter");
-                    return 10002.ToString();
+                    return ((int)InfoData.XapFileIsInvalid).ToString();
                 }
 
                 return productGuid.Value.ToString();
@@ -230,7 +230,7 @@ namespace WPToolXap
             catch (Exception er)
             {
                 WriteBlob(er.Message);
-                return 99999.ToString();
+                return ((int)InfoData.OtherError).ToString();
             }
         }
 
