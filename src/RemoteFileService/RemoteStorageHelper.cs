@@ -543,209 +543,209 @@ namespace RemoteFileService
 			}
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetRemoteFileName(object o)
+		internal static object GetRemoteFileName(object remoteFile)
 		{
-			return ((IRemoteFileInfo)o).Name;
+			return ((IRemoteFileInfo)remoteFile).Name;
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetFileSystemInfoName(object o)
+		internal static object GetFileSystemInfoName(object info)
 		{
-			return ((FileSystemInfo)o).Name;
+			return ((FileSystemInfo)info).Name;
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static Guid GetProductId(object o)
+		internal static Guid GetProductId(object application)
 		{
-			return ((IRemoteApplication)o).ProductID;
+			return ((IRemoteApplication)application).ProductID;
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object FormatString(object o, object r)
+		internal static object FormatString(object format, object arg)
 		{
-			return string.Format((string)o, r);
+			return string.Format((string)format, arg);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetRelativePath(object o, object r)
+		internal static object GetRelativePath(object application, object remoteFile)
 		{
-			return GetApplicationRelativePath(o, r);
+			return GetApplicationRelativePath(application, remoteFile);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetFileNameOf(object o)
+		internal static object GetFileNameOf(object remoteFile)
 		{
-			return GetFileName(o);
+			return GetFileName(remoteFile);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static int GetStringLength(object o)
+		internal static int GetStringLength(object text)
 		{
-			return ((string)o).Length;
+			return ((string)text).Length;
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object SubstringRange(object o, int r, int v)
+		internal static object SubstringRange(object text, int startIndex, int length)
 		{
-			return ((string)o).Substring(r, v);
+			return ((string)text).Substring(startIndex, length);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetPathSuffix(object o, object r)
+		internal static object GetPathSuffix(object application, object remoteFile)
 		{
-			return StripSuffix(o, r);
+			return StripSuffix(application, remoteFile);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetParentPath(object o)
+		internal static object GetParentPath(object path)
 		{
-			return Path.GetDirectoryName((string)o);
+			return Path.GetDirectoryName((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetIsolatedStore2(object o)
+		internal static object GetIsolatedStore2(object application)
 		{
-			return ((IRemoteApplication)o).GetIsolatedStore();
+			return ((IRemoteApplication)application).GetIsolatedStore();
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static bool IsDirectory2(object o)
+		internal static bool IsDirectory2(object remoteFile)
 		{
-			return ((IRemoteFileInfo)o).IsDirectory();
+			return ((IRemoteFileInfo)remoteFile).IsDirectory();
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static bool StringEquals(object o, object r)
+		internal static bool StringEquals(object left, object right)
 		{
-			return (string)o == (string)r;
+			return (string)left == (string)right;
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetProductIdString(object o)
+		internal static object GetProductIdString(object application)
 		{
-			return FormatProductId(o);
+			return FormatProductId(application);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object ToLowerText(object o)
+		internal static object ToLowerText(object text)
 		{
-			return ((string)o).ToLower();
+			return ((string)text).ToLower();
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static bool StartsWithText(object o, object r)
+		internal static bool StartsWithText(object text, object prefix)
 		{
-			return ((string)o).StartsWith((string)r);
+			return ((string)text).StartsWith((string)prefix);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object SubstringFrom(object o, int r)
+		internal static object SubstringFrom(object text, int startIndex)
 		{
-			return ((string)o).Substring(r);
+			return ((string)text).Substring(startIndex);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static bool IsNullOrWhiteSpace(object o)
+		internal static bool IsNullOrWhiteSpace(object text)
 		{
-			return string.IsNullOrWhiteSpace((string)o);
+			return string.IsNullOrWhiteSpace((string)text);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object CombinePath(object o, object r)
+		internal static object CombinePath(object path1, object path2)
 		{
-			return Path.Combine((string)o, (string)r);
+			return Path.Combine((string)path1, (string)path2);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static bool RemoteDirectoryExists(object o, object r)
+		internal static bool RemoteDirectoryExists(object isolatedStorage, object path)
 		{
-			return ((IRemoteIsolatedStorageFile)o).DirectoryExists((string)r);
+			return ((IRemoteIsolatedStorageFile)isolatedStorage).DirectoryExists((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static bool RemoteFileExists(object o, object r)
+		internal static bool RemoteFileExists(object isolatedStorage, object path)
 		{
-			return ((IRemoteIsolatedStorageFile)o).FileExists((string)r);
+			return ((IRemoteIsolatedStorageFile)isolatedStorage).FileExists((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static void CreateRemoteDirectory(object o, object r)
+		internal static void CreateRemoteDirectory(object isolatedStorage, object path)
 		{
-			((IRemoteIsolatedStorageFile)o).CreateDirectory((string)r);
+			((IRemoteIsolatedStorageFile)isolatedStorage).CreateDirectory((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object FindFirstMatchAsObject(object o, object r, object v)
+		internal static object FindFirstMatchAsObject(object application, object directory, object name)
 		{
-			return FindFirstMatch(o, r, v);
+			return FindFirstMatch(application, directory, name);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static void DeleteRemoteDirectory(object o, object r)
+		internal static void DeleteRemoteDirectory(object isolatedStorage, object path)
 		{
-			((IRemoteIsolatedStorageFile)o).DeleteDirectory((string)r);
+			((IRemoteIsolatedStorageFile)isolatedStorage).DeleteDirectory((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static void DeleteRemoteFile(object o, object r)
+		internal static void DeleteRemoteFile(object isolatedStorage, object path)
 		{
-			((IRemoteIsolatedStorageFile)o).DeleteFile((string)r);
+			((IRemoteIsolatedStorageFile)isolatedStorage).DeleteFile((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object FindRemoteFileAsObject(object o, object r)
+		internal static object FindRemoteFileAsObject(object application, object remoteFile)
 		{
-			return FindRemoteFile(o, r);
+			return FindRemoteFile(application, remoteFile);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static void ReceiveRemoteFile(object o, object r, object v, bool w)
+		internal static void ReceiveRemoteFile(object isolatedStorage, object remotePath, object localPath, bool overwrite)
 		{
-			((IRemoteIsolatedStorageFile)o).ReceiveFile((string)r, (string)v, w);
+			((IRemoteIsolatedStorageFile)isolatedStorage).ReceiveFile((string)remotePath, (string)localPath, overwrite);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static void SendRemoteFile(object o, object r, object v, bool w)
+		internal static void SendRemoteFile(object isolatedStorage, object localPath, object remotePath, bool overwrite)
 		{
-			((IRemoteIsolatedStorageFile)o).SendFile((string)r, (string)v, w);
+			((IRemoteIsolatedStorageFile)isolatedStorage).SendFile((string)localPath, (string)remotePath, overwrite);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object CreateLocalDirectory(object o)
+		internal static object CreateLocalDirectory(object path)
 		{
-			return Directory.CreateDirectory((string)o);
+			return Directory.CreateDirectory((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static void CopyFromDevice(object o, object r, object v)
+		internal static void CopyFromDevice(object application, object remoteFile, object localDirectory)
 		{
-			ReceiveFileToLocal(o, r, v);
+			ReceiveFileToLocal(application, remoteFile, localDirectory);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static bool LocalDirectoryExists(object o)
+		internal static bool LocalDirectoryExists(object path)
 		{
-			return Directory.Exists((string)o);
+			return Directory.Exists((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object FindFileOrDirectory(object o, object r, object v)
+		internal static object FindFileOrDirectory(object application, object directory, object name)
 		{
-			return GetOrCreateFileInfo(o, r, v);
+			return GetOrCreateFileInfo(application, directory, name);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetLocalDirectories(object o)
+		internal static object GetLocalDirectories(object path)
 		{
-			return Directory.GetDirectories((string)o);
+			return Directory.GetDirectories((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetLocalFiles(object o)
+		internal static object GetLocalFiles(object path)
 		{
-			return Directory.GetFiles((string)o);
+			return Directory.GetFiles((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object SendFileOrDirectory(object o, object r, object v)
+		internal static object SendFileOrDirectory(object application, object remoteDirectory, object localFile)
 		{
-			return SendFileAndGetInfo(o, r, v);
+			return SendFileAndGetInfo(application, remoteDirectory, localFile);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object OpenFileForRead(object o)
+		internal static object OpenFileForRead(object path)
 		{
-			return File.OpenRead((string)o);
+			return File.OpenRead((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetFileStreamName(object o)
+		internal static object GetFileStreamName(object stream)
 		{
-			return ((FileStream)o).Name;
+			return ((FileStream)stream).Name;
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object OpenReadStream(object o, object r, object v)
+		internal static object OpenReadStream(object application, object remoteFile, object localDirectory)
 		{
-			return CopyAndOpenFile(o, r, v);
+			return CopyAndOpenFile(application, remoteFile, localDirectory);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object ReadToEnd2(object o)
+		internal static object ReadToEnd2(object reader)
 		{
-			return ((TextReader)o).ReadToEnd();
+			return ((TextReader)reader).ReadToEnd();
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static void WriteText(object o, object r)
+		internal static void WriteText(object writer, object text)
 		{
-			((TextWriter)o).Write((string)r);
+			((TextWriter)writer).Write((string)text);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static void SendFileStream(object o, object r, object v)
+		internal static void SendFileStream(object application, object remoteDirectory, object stream)
 		{
-			SendFileByStream(o, r, v);
+			SendFileByStream(application, remoteDirectory, stream);
 		}
 	}
 }
