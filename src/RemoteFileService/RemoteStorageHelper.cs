@@ -33,7 +33,6 @@ namespace RemoteFileService
                     // A missing directory is turned into an empty result below instead of an
                     // exception.
                     remoteFileByDir = isolatedStorage.GetDirectoryListing( (string)directory);
-                    isolatedStorage.GetDirectoryListing((string)directory);
 
                 }
                 catch (FileNotFoundException)
@@ -128,13 +127,13 @@ namespace RemoteFileService
         public static IRemoteFileInfo FindRemoteFile(object application,object remoteFile)
         {
             string directoryName;
-            string directoryPathName;
-            string rootDirectoryNamePath;
+            string folderName;
+            string parentPath;
             if(application == null || remoteFile == null)
             {
                 return null;
             }
-            directoryName =  ((string)GetPathSuffix(application,remoteFile)).TrimEnd('\\');
+            directoryName =  ((string)GetRelativeDirectory(application,remoteFile)).TrimEnd('\\');
             // An entry at the store root has no folder entry above it, and null is the root.
             if(IsNullOrWhiteSpace(directoryName))
             {
@@ -142,9 +141,9 @@ namespace RemoteFileService
             }
             // The last segment of the directory part is the name searched for, and the listing is
             // taken in the folder that holds it.
-            directoryPathName =  ((string)GetFileSystemInfoName(new DirectoryInfo( directoryName)));
-            rootDirectoryNamePath=((string)GetParentPath(directoryName));
-            IRemoteIsolatedStorageFile isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            folderName =  ((string)GetFileSystemInfoName(new DirectoryInfo( directoryName)));
+            parentPath=((string)GetParentPath(directoryName));
+            IRemoteIsolatedStorageFile isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore(application);
             if(isolatedStorage == null)
             {
                 return null;
@@ -152,13 +151,13 @@ namespace RemoteFileService
             List<IRemoteFileInfo> remoteFileByDir;
             // Unlike the listing helpers, this call has no catch, so a listing failure reaches the
             // caller.
-            remoteFileByDir = isolatedStorage.GetDirectoryListing( rootDirectoryNamePath);
+            remoteFileByDir = isolatedStorage.GetDirectoryListing( parentPath);
             foreach (IRemoteFileInfo item in remoteFileByDir)
             {
                 string file = ((string)GetFileNameOf(item));
                 // The entry has to be a directory, and its name has to match exactly, including
                 // letter case.
-                if(IsDirectory2(item) && StringEquals(file,directoryPathName))
+                if(IsDirectory(item) && StringEquals(file,folderName))
                 {
                     return item;
                 }
@@ -168,7 +167,7 @@ namespace RemoteFileService
         [MethodImpl( MethodImplOptions.NoInlining )]
         public static string GetApplicationRelativePath(object application,object remoteFile)
         {
-            string pathName;
+            string prefix;
             if(remoteFile == null)
             {
                 return string.Empty;
@@ -177,15 +176,15 @@ namespace RemoteFileService
             // between the product-id prefix and the entry name still matches. A name outside the
             // prefix gives null, while a null entry gives an empty string; callers treat the empty
             // string as the store root.
-            pathName=((string)ToLowerText(GetProductIdString(application)));
-            if(!StartsWithText(ToLowerText(GetRemoteFileName(remoteFile)),pathName))
+            prefix=((string)ToLowerText(GetProductIdString(application)));
+            if(!StartsWithText(ToLowerText(GetRemoteFileName(remoteFile)),prefix))
             {
                 return null;
             }
             // The prefix is cut by its length from the name as given, so the returned path keeps
             // its own letter case. For example, with a 10-character prefix and a 25-character
             // name, the result is the last 15 characters.
-            return (string)SubstringFrom(GetRemoteFileName(remoteFile),GetStringLength(pathName));
+            return (string)SubstringFrom(GetRemoteFileName(remoteFile),GetStringLength(prefix));
         }
         [MethodImpl( MethodImplOptions.NoInlining )]
         public static IRemoteFileInfo FindFirstMatch(object application,object directory,object fileOrDirectoryName)
@@ -202,7 +201,7 @@ namespace RemoteFileService
             {
                 return null;
             }
-            isolatedStorage = (IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            isolatedStorage = (IRemoteIsolatedStorageFile)GetIsolatedStore(application);
             if(isolatedStorage == null)
             {
                 return null;
@@ -227,7 +226,7 @@ namespace RemoteFileService
             {
                 return false;
             }
-            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore(application);
             if(isolatedStorage == null)
             {
                 return false;
@@ -255,7 +254,7 @@ namespace RemoteFileService
             {
                 return null;
             }
-            isolatedStorage = (IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            isolatedStorage = (IRemoteIsolatedStorageFile)GetIsolatedStore(application);
             if(isolatedStorage == null)
             {
                 return null;
@@ -267,25 +266,25 @@ namespace RemoteFileService
             return (IRemoteFileInfo)FindFirstMatchAsObject(application,directory,name);
         }
         [MethodImpl( MethodImplOptions.NoInlining )]
-        public static void DeleteDirectoryTree(object application,object directory,bool recursive)
+        public static void DeleteDirectoryTree(object application,object path,bool isDirectory)
         {
             if(application == null)
             {
                 return;
             }
-            IRemoteIsolatedStorageFile isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            IRemoteIsolatedStorageFile isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore(application);
             if(isolatedStorage == null)
             {
                 return;
             }
             // True deletes a folder with its contents, false a file.
-            if(recursive)
+            if(isDirectory)
             {
-                DeleteRemoteDirectory(isolatedStorage,directory);
+                DeleteRemoteDirectory(isolatedStorage,path);
             }
             else
             {
-                DeleteRemoteFile(isolatedStorage,directory);
+                DeleteRemoteFile(isolatedStorage,path);
             }
         }
         [MethodImpl( MethodImplOptions.NoInlining )]
@@ -302,14 +301,14 @@ namespace RemoteFileService
             {
                 return;
             }
-            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore(application);
             if(isolatedStorage == null)
             {
                 return;
             }
             fullName=((string)GetRelativePath(application,remoteFile));
             // Only directory entries are removed; a file entry leaves the store untouched.
-            if(IsDirectory2(remoteFile))
+            if(IsDirectory(remoteFile))
             {
                 DeleteRemoteDirectory(isolatedStorage,fullName);
             }
@@ -332,11 +331,11 @@ namespace RemoteFileService
                 return;
             }
             // Only files are copied here; directory entries are ignored.
-            if(IsDirectory2(remoteFile))
+            if(IsDirectory(remoteFile))
             {
                 return;
             }
-            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore(application);
             if(isolatedStorage == null)
             {
                 return;
@@ -362,11 +361,11 @@ namespace RemoteFileService
             }
             // A null remoteDirectory uploads to the store root. Any non-null target has to be a
             // directory.
-            if(remoteDirectory != null && ! IsDirectory2(remoteDirectory))
+            if(remoteDirectory != null && ! IsDirectory(remoteDirectory))
             {
                 return null;
             }
-            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore(application);
             if(isolatedStorage == null)
             {
                 return null;
@@ -383,7 +382,7 @@ namespace RemoteFileService
                                                         ,fileName);
         }
         [MethodImpl( MethodImplOptions.NoInlining )]
-        public static void ReceiveDirectory(object application,object remoteDirectory,object localDirectory, bool bToAbsolute = true)
+        public static void ReceiveDirectory(object application,object remoteDirectory,object localDirectory, bool createWhenEmpty = true)
         {
             IRemoteIsolatedStorageFile isolatedStorage;
             string fullName;
@@ -395,37 +394,37 @@ namespace RemoteFileService
             {
                 return;
             }
-            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore(application);
             if(isolatedStorage == null)
             {
                 return;
             }
             // Given a single file instead of a folder, the method copies just that file into
             // localDirectory and returns.
-            if(remoteDirectory != null && ! IsDirectory2(remoteDirectory))
+            if(remoteDirectory != null && ! IsDirectory(remoteDirectory))
             {
                 CopyFromDevice(application,remoteDirectory,localDirectory);
                 return;
             }
             fullName = ((string)GetRelativePath(application,remoteDirectory));
-            var directories = ListDirectoryFiltered(application,fullName,default(System.Nullable<bool>));
+            var directories = ListDirectoryFiltered(application,fullName,null);
             // The local target becomes localDirectory plus the remote folder's name, so every
             // level of the tree adds one folder.
             localDirectory= CombinePath(localDirectory,GetFileNameOf(remoteDirectory));
-            // With bToAbsolute true, the folder is created before anything is copied. With false,
-            // it is created only when an entry is met, so an empty remote folder makes none.
+            // With createWhenEmpty true, the folder is created before anything is copied. With
+            // false, it is created only when an entry is met, so an empty remote folder makes none.
             // Recursive calls always pass true.
-            if(bToAbsolute)
+            if(createWhenEmpty)
             {
                 CreateLocalDirectory(localDirectory);
             }
             foreach (IRemoteFileInfo entry in directories)
             {
-                if(!bToAbsolute)
+                if(!createWhenEmpty)
                 {
                     CreateLocalDirectory(localDirectory);
                 }
-                if(IsDirectory2(entry))
+                if(IsDirectory(entry))
                 {
                     ReceiveDirectory(application,entry,localDirectory,true);
                 }
@@ -452,11 +451,11 @@ namespace RemoteFileService
             }
             // A null remoteDirectory means the store root, because the relative path of null is an
             // empty string. A non-null entry that is not a directory gives null.
-            if(remoteDirectory != null && ! IsDirectory2(remoteDirectory))
+            if(remoteDirectory != null && ! IsDirectory(remoteDirectory))
             {
                 return null;
             }
-            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore2(application);
+            isolatedStorage=(IRemoteIsolatedStorageFile)GetIsolatedStore(application);
             if(isolatedStorage==null)
             {
                 return null;
@@ -465,7 +464,7 @@ namespace RemoteFileService
             // remoteDirectory.
             if(! LocalDirectoryExists(localDirectory))
             {
-                return (IRemoteFileInfo)SendFileOrDirectory(application,remoteDirectory,localDirectory);
+                return (IRemoteFileInfo)SendLocalFile(application,remoteDirectory,localDirectory);
             }
             directoryName=((string)GetFileSystemInfoName(new DirectoryInfo((string)localDirectory)));
             target=(IRemoteFileInfo)remoteDirectory;
@@ -474,7 +473,7 @@ namespace RemoteFileService
             // remote folder named after it, and the tree is mirrored below the first level.
             if(createRemoteDirectory)
             {
-                target=(IRemoteFileInfo)FindFileOrDirectory(application,remoteDirectory,directoryName);
+                target=(IRemoteFileInfo)GetOrCreateDirectory(application,remoteDirectory,directoryName);
             }
             directoryEntries=(string[])GetLocalDirectories(localDirectory);
             // Subfolders are sent before the files of this folder. Each recursive call returns the
@@ -491,7 +490,7 @@ namespace RemoteFileService
             for(int i=0; i < fileEntries.Length; i++)
             {
                 var file=((string)CombinePath(localDirectory,fileEntries[i]));
-                SendFileOrDirectory(application,target,file);
+                SendLocalFile(application,target,file);
             }
             return target;
         }
@@ -509,7 +508,7 @@ namespace RemoteFileService
         {
             // Only the stream's file name is used; the stream's position and buffered data play no
             // part.
-            SendFileOrDirectory(application, remoteDirectory, GetFileStreamName(stream));
+            SendLocalFile(application, remoteDirectory, GetFileStreamName(stream));
         }
         [MethodImpl( MethodImplOptions.NoInlining )]
         public static string ReadFileText(object application, object remoteFile, object localDirectory)
@@ -520,7 +519,7 @@ namespace RemoteFileService
             {
                 using (var reader = new StreamReader(fs))
                 {
-                    return (string)ReadToEnd2(reader);
+                    return (string)ReadToEnd(reader);
                 }
             }
         }
@@ -583,7 +582,7 @@ namespace RemoteFileService
 			return ((string)text).Substring(startIndex, length);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetPathSuffix(object application, object remoteFile)
+		internal static object GetRelativeDirectory(object application, object remoteFile)
 		{
 			return StripSuffix(application, remoteFile);
 		}
@@ -593,12 +592,12 @@ namespace RemoteFileService
 			return Path.GetDirectoryName((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object GetIsolatedStore2(object application)
+		internal static object GetIsolatedStore(object application)
 		{
 			return ((IRemoteApplication)application).GetIsolatedStore();
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static bool IsDirectory2(object remoteFile)
+		internal static bool IsDirectory(object remoteFile)
 		{
 			return ((IRemoteFileInfo)remoteFile).IsDirectory();
 		}
@@ -698,7 +697,7 @@ namespace RemoteFileService
 			return Directory.Exists((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object FindFileOrDirectory(object application, object directory, object name)
+		internal static object GetOrCreateDirectory(object application, object directory, object name)
 		{
 			return GetOrCreateFileInfo(application, directory, name);
 		}
@@ -713,7 +712,7 @@ namespace RemoteFileService
 			return Directory.GetFiles((string)path);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object SendFileOrDirectory(object application, object remoteDirectory, object localFile)
+		internal static object SendLocalFile(object application, object remoteDirectory, object localFile)
 		{
 			return SendFileAndGetInfo(application, remoteDirectory, localFile);
 		}
@@ -733,7 +732,7 @@ namespace RemoteFileService
 			return CopyAndOpenFile(application, remoteFile, localDirectory);
 		}
 	    [MethodImpl( MethodImplOptions.NoInlining )]
-		internal static object ReadToEnd2(object reader)
+		internal static object ReadToEnd(object reader)
 		{
 			return ((TextReader)reader).ReadToEnd();
 		}
