@@ -375,22 +375,19 @@ namespace WPToolXap
                     // store; any other parent has to be found in the listing.
                     if (dirList != null)
                     {
-                        if (parentPath == null || dirList.Count > 0)
+                        if (parentPath == null)
                         {
-                            if (parentPath == null)
+                            createdDirectory = RemoteStorageHelper.GetOrCreateFileInfo(remoteApp, null, directoryName);
+                        }
+                        else
+                        {
+                            // Matching is case-insensitive on the last path segment; if
+                            // several entries match, the last match is the one reported.
+                            foreach (IRemoteFileInfo remoteFile in dirList)
                             {
-                                createdDirectory = RemoteStorageHelper.GetOrCreateFileInfo(remoteApp, null, directoryName);
-                            }
-                            else
-                            {
-                                // Matching is case-insensitive on the last path segment; if
-                                // several entries match, the last match is the one reported.
-                                foreach (IRemoteFileInfo remoteFile in dirList)
+                                if (String.Compare(newDirectory, new FileInfo(remoteFile.Name).Name, true) == 0)
                                 {
-                                    if (String.Compare(newDirectory, new FileInfo(remoteFile.Name).Name, true) == 0)
-                                    {
-                                        createdDirectory = RemoteStorageHelper.GetOrCreateFileInfo(remoteApp, remoteFile, directoryName);
-                                    }
+                                    createdDirectory = RemoteStorageHelper.GetOrCreateFileInfo(remoteApp, remoteFile, directoryName);
                                 }
                             }
                         }
@@ -465,23 +462,20 @@ namespace WPToolXap
 
                     if (dirList != null)
                     {
-                        if (parentPath == null || dirList.Count > 0)
+                        // As in CreateDirectory, only a null parent (an empty directoryName)
+                        // means the root; "\Name" (parent "") uploads into "Name".
+                        if (parentPath == null)
                         {
-                            // As in CreateDirectory, only a null parent (an empty directoryName)
-                            // means the root; "\Name" (parent "") uploads into "Name".
-                            if (parentPath == null)
+                            // Copy to root folder
+                            createdFile = RemoteStorageHelper.SendFileAndGetInfo(remoteApp, null, sourcePath);
+                        }
+                        else
+                        {
+                            foreach (IRemoteFileInfo remoteFile in dirList)
                             {
-                                // Copy to root folder
-                                createdFile = RemoteStorageHelper.SendFileAndGetInfo(remoteApp, null, sourcePath);
-                            }
-                            else
-                            {
-                                foreach (IRemoteFileInfo remoteFile in dirList)
+                                if (String.Compare(newDirectory, new FileInfo(remoteFile.Name).Name, true) == 0)
                                 {
-                                    if (String.Compare(newDirectory, new FileInfo(remoteFile.Name).Name, true) == 0)
-                                    {
-                                        createdFile = RemoteStorageHelper.SendFileAndGetInfo(remoteApp, remoteFile, sourcePath);
-                                    }
+                                    createdFile = RemoteStorageHelper.SendFileAndGetInfo(remoteApp, remoteFile, sourcePath);
                                 }
                             }
                         }
